@@ -1,0 +1,589 @@
+using System;
+
+using Microsoft.Win32;
+
+using System.Collections.Generic;
+
+namespace Registrar {
+	using Gtk;
+
+	using Gdk;
+
+	using System.IO;
+
+	public class MainWindow
+		: Gtk.Window {
+
+		/// <summary>
+		/// Column indexes into keysstore: 0 is the shown name, 1 the RegistryKey behind it.
+		/// </summary>
+		const int KeyNameCol = 0;
+		const int KeyKeyCol = 1;
+
+		/// <summary>
+		/// Column indexes into valuestore: 0 is the value name, 1 the raw data object.
+		/// </summary>
+		const int ValueNameCol = 0;
+		const int ValueDataCol = 1;
+
+		RegistryKey currentkey = null;
+		Pixbuf hiveicon = IconTheme.Default.LoadIcon ("stock_book_blue",
+													  16, 0);
+
+		Pixbuf foldericon = IconTheme.Default.LoadIcon ("gtk-directory",
+														16, 0);
+
+		Pixbuf nulltypeicon = IconTheme.Default.LoadIcon ("stock_placeholder-text",
+														  16, 0);
+
+		Dictionary<RegistryKey, string> hivenames = new Dictionary<RegistryKey, string> ();
+		Dictionary<Type, Pixbuf> typeicons = new Dictionary<Type, Pixbuf> ();
+
+
+		protected TreeStore keysstore = new TreeStore (typeof (string),
+													   typeof (RegistryKey));
+		protected ListStore valuestore = new ListStore (typeof (string),
+														typeof (object));
+
+		protected TreeView keystree;
+		protected TreeView valuestree;
+		protected Action DeleteKey;
+
+		/// <summary>
+		/// These indexes select both the entry in serializers and the file filter's UserData, so
+		/// they must follow the order InitSerializers adds them in.
+		/// </summary>
+		const int FormatR4 = 0;
+		const int FormatRegX = 1;
+		const int NumFormats = 2;
+
+		List<IRegistrySerializer> serializers = new List<IRegistrySerializer> (NumFormats);
+
+		void
+		InitSerializers ()
+		{
+			serializers.Add (new TextSerializer ());
+			serializers.Add (new XmlSerializer ());
+		}
+
+		void
+		InitTypeIcons ()
+		{
+			typeicons.Add (typeof (string),
+						   IconTheme.Default.LoadIcon ("stock_styles-character-styles", 16, 0));
+			typeicons.Add (typeof (int),
+						   IconTheme.Default.LoadIcon ("stock_page-number", 16, 0));
+		}
+
+		void
+		RenderValIcon (TreeViewColumn col,
+					   CellRenderer cell,
+					   TreeModel model,
+					   TreeIter iter)
+		{
+			object data = model.GetValue (iter,
+										  ValueDataCol);
+			// Data of a type with no icon, or null data, gets the placeholder icon.
+			try {
+				(cell as CellRendererPixbuf).Pixbuf = typeicons [data.GetType ()];
+			} catch (System.Collections.Generic.KeyNotFoundException) {
+				(cell as CellRendererPixbuf).Pixbuf = nulltypeicon;
+			} catch (NullReferenceException) {
+				(cell as CellRendererPixbuf).Pixbuf = nulltypeicon;
+			}
+		}
+
+		void
+		RenderValueData (TreeViewColumn col,
+						 CellRenderer cell,
+						 TreeModel model,
+						 TreeIter iter)
+		{
+			object data = model.GetValue (iter,
+										  ValueDataCol);
+			try {
+				(cell as CellRendererText).Text = data.ToString ();
+			} catch (Exception) {
+				(cell as CellRendererText).Text = "";
+			}
+		}
+
+		void
+		RenderKeyIcon (TreeViewColumn col,
+					   CellRenderer cell,
+					   TreeModel model,
+					   TreeIter iter)
+		{
+			// Depth 1 rows are the hives added by PopulateKeys; deeper rows are subkeys.
+			if (model.GetPath (iter).Depth > 1) {
+				(cell as CellRendererPixbuf).Pixbuf = foldericon;
+				(cell as CellRendererPixbuf).PixbufExpanderClosed = foldericon;
+				(cell as CellRendererPixbuf).PixbufExpanderOpen = foldericon;
+			} else {
+				(cell as CellRendererPixbuf).Pixbuf = hiveicon;
+				(cell as CellRendererPixbuf).PixbufExpanderClosed = hiveicon;
+				(cell as CellRendererPixbuf).PixbufExpanderOpen = hiveicon;
+			}
+		}
+
+		void
+		InitTrees ()
+		{
+			TreeViewColumn KeyNameColumn = new TreeViewColumn ();
+			TreeViewColumn ValueNameColumn = new TreeViewColumn ();
+			TreeViewColumn ValueDataColumn = new TreeViewColumn ();
+			ValueNameColumn.Title = "Value Name";
+			ValueDataColumn.Title = "Value Data";
+			CellRendererPixbuf KeyIcon = new CellRendererPixbuf ();
+			KeyNameColumn.Title = "Key Name";
+			KeyNameColumn.PackStart (KeyIcon, false);
+			KeyNameColumn.SetCellDataFunc (KeyIcon, RenderKeyIcon);
+			CellRendererText KeyNameCell = new CellRendererText ();
+
+			KeyNameColumn.PackStart (KeyNameCell, false);
+			KeyNameColumn.AddAttribute (KeyNameCell, "text",
+										KeyNameCol);
+			KeyNameCell.Editable = true;
+			KeyNameCell.Edited += OnKeyNameCellEdited;
+			CellRendererPixbuf ValueIcon = new CellRendererPixbuf ();
+			ValueNameColumn.PackStart (ValueIcon, false);
+			ValueNameColumn.SetCellDataFunc (ValueIcon, RenderValIcon);
+			CellRendererText ValueNameCell = new CellRendererText ();
+
+			ValueNameCell.Editable = true;
+			ValueNameCell.Edited += OnValNameCellEdited;
+			ValueNameColumn.PackStart (ValueNameCell, false);
+			ValueNameColumn.AddAttribute (ValueNameCell, "text", ValueNameCol);
+
+			valuestree.AppendColumn (ValueNameColumn);
+
+			CellRendererText ValueDataCell = new CellRendererText ();
+
+			ValueDataCell.Editable = true;
+			ValueDataCell.Edited += OnDataCellEdited;
+
+			ValueDataColumn.PackStart (ValueDataCell, false);
+			ValueDataColumn.SetCellDataFunc (ValueDataCell,
+											 RenderValueData);
+
+			valuestree.AppendColumn (ValueDataColumn);
+
+			keystree.AppendColumn (KeyNameColumn);
+			keystree.Model = keysstore;
+			keystree.HeadersVisible = false;
+			valuestree.Model = valuestore;
+			valuestree.HeadersVisible = true;
+		}
+
+		void
+		PopulateValues (RegistryKey rk)
+		{
+			// A value name may map to null data; RenderValIcon and RenderValueData cope with that.
+			foreach (string val in rk.GetValueNames ()) {
+				object data = rk.GetValue (val);
+				valuestore.AppendValues (val, data);
+			}
+		}
+
+		void
+		PopulateKeys ()
+		{
+			// Each hive is filled one level deep at start; deeper levels wait for RowExpanded.
+			foreach (KeyValuePair<RegistryKey, string> hivevals in hivenames) {
+				TreeIter iter = keysstore.AppendValues (hivevals.Value,
+														hivevals.Key);
+				PopulateKeys (iter, hivevals.Key);
+			}
+		}
+
+		void
+		PopulateHiveNames ()
+		{
+			hivenames.Add (Registry.ClassesRoot, "Classes Root");
+			hivenames.Add (Registry.CurrentUser, "Current User");
+			hivenames.Add (Registry.LocalMachine, "Local Machine");
+			hivenames.Add (Registry.Users, "Users");
+			hivenames.Add (Registry.CurrentConfig, "Current Configuration");
+			hivenames.Add (Registry.DynData, "Dynamic Data");
+			hivenames.Add (Registry.PerformanceData, "Performance Data");
+		}
+
+		/// <summary>
+		/// Adds one level of child rows. With repopulate false, a row that already has children is
+		/// left alone, so expanding a node twice does not duplicate rows.
+		/// </summary>
+		void
+		PopulateKeys (TreeIter iter,
+					  RegistryKey rk,
+					  bool repopulate)
+		{
+			// Don't populate items that have already been
+			// built.  This will be populated later when the
+			// RowExpanded event is fired.
+
+			if (keysstore.IterHasChild (iter) && !repopulate)
+				return;
+
+			string[] regkeynames = null;
+			// Keys that cannot be listed, for lack of rights or an I/O error, are shown with no
+			// children rather than stopping the load.
+			try {
+				regkeynames = rk.GetSubKeyNames ();
+			} catch (IOException) {
+				return;
+			} catch (UnauthorizedAccessException ) {
+				return;
+			}
+
+			foreach (string keynames in regkeynames) {
+				try {
+					// CreateSubKey opens the key if it exists; any key that fails to open is
+					// skipped.
+					RegistryKey tempkey = rk.CreateSubKey (keynames);
+					TreeIter newiter = keysstore.AppendValues (iter,
+															   keynames,
+															   tempkey);
+				} catch (Exception) {
+					continue;
+				}
+			}
+		}
+
+		void
+		PopulateKeys (TreeIter iter,
+					  RegistryKey rk)
+		{
+			PopulateKeys (iter, rk, true);
+		}
+
+		public MainWindow ()
+			: base ("")
+		{
+			Stetic.Gui.Build (this, typeof (Registrar.MainWindow));
+			InitTypeIcons ();
+			InitSerializers ();
+			InitFilters ();
+			PopulateHiveNames ();
+			InitTrees ();
+			PopulateKeys ();
+		}
+
+		protected void
+		OnDeleteEvent (object sender,
+					   DeleteEventArgs a)
+		{
+			Application.Quit ();
+			a.RetVal = true;
+		}
+
+		protected void
+		OnDataCellEdited (object o,
+						  EditedArgs args)
+		{
+			TreeIter iter;
+			string name;
+			object data;
+			valuestore.GetIter (out iter,
+								new TreePath (args.Path));
+			valuestore.SetValue (iter,
+								 ValueDataCol,
+								 args.NewText);
+			name = (string) valuestore.GetValue (iter,
+												 ValueNameCol);
+			data = args.NewText;
+			currentkey.SetValue (name,
+								 data);
+		}
+
+		protected virtual void
+		OnKeystreeRowExpanded (object o,
+							   RowExpandedArgs args)
+		{
+			// Fills the children of the expanded row so each of them shows an expander if it has
+			// subkeys.
+			TreeIter iter;
+			if (keysstore.IterChildren (out iter,
+										args.Iter)) {
+				do {
+					PopulateKeys (iter,
+								  (RegistryKey) keysstore.GetValue (iter,
+																	KeyKeyCol),
+								  false);
+				} while (keysstore.IterNext (ref iter));
+			}
+		}
+
+		private void
+		RemoveTreeItem (TreeModel m,
+						TreePath p,
+						TreeIter i)
+		{
+			TreeIter parent;
+			m.IterParent (out parent,
+						  i);
+			RegistryKey key = (RegistryKey) m.GetValue (i,
+														KeyKeyCol);
+			// Top level hives have no parent row.
+			RegistryKey parkey = (RegistryKey) m.GetValue (parent,
+														   KeyKeyCol);
+			// The leaf name is the part after the last backslash, for example "Software\\Foo"
+			// gives "Foo".
+			string name = key.Name.Substring (key.Name.LastIndexOf ('\\') + 1);
+			parkey.DeleteSubKeyTree (name);
+			(m as TreeStore).Remove (ref i);
+		}
+
+		protected virtual void
+		OnDeleteKeyActivated (object sender,
+							  System.EventArgs e)
+		{
+			keystree.Selection.SelectedForeach (RemoveTreeItem);
+		}
+
+		protected virtual void
+		OnAddKeyActivated (object sender,
+						   System.EventArgs e)
+		{
+			TreeIter parent = GetSingleKeySel ();
+			RegistryKey key = GetKeyFromIter (parent);
+			// Picks the first free name: "New Key", then "New Key 1", "New Key 2" and so on.
+			int num = 1;
+			string keyname = "New Key";
+			RegistryKey newkey = key.OpenSubKey (keyname);
+			if (newkey != null) {
+				keyname += " ";
+				for (; (newkey = key.OpenSubKey (keyname + num.ToString ())) != null;
+					 num++)
+					;
+				keyname += num.ToString ();
+			}
+			// Without a selected key, GetSingleKeySel returns an empty iter.
+			newkey = key.CreateSubKey (keyname);
+			keysstore.AppendValues (parent, keyname, newkey);
+		}
+
+		private RegistryKey
+		GetKeyFromIter (TreeIter i)
+		{
+			return (RegistryKey) keysstore.GetValue (i,
+													 KeyKeyCol);
+		}
+
+		private void
+		ShowMessage (string s)
+		{
+			MessageDialog MsgDialog =
+			    new MessageDialog (this,
+								   DialogFlags.DestroyWithParent,
+								   MessageType.Warning,
+								   ButtonsType.Ok,
+								   s);
+			MsgDialog.Modal = false;
+			MsgDialog.Run ();
+			MsgDialog.Destroy ();
+		}
+
+		protected void
+		OnKeyNameCellEdited (object o,
+							 EditedArgs args)
+		{
+			TreeIter iter;
+			keysstore.GetIter (out iter,
+							   new TreePath (args.Path));
+			TreeIter parent;
+			// A renamed key is moved under its parent: the whole tree is copied to the new name,
+			// then the old one is deleted.
+			keysstore.IterParent (out parent,
+								  iter);
+			string oldname = (string) keysstore.GetValue (iter,
+														  KeyNameCol);
+			string newname = args.NewText;
+			RegistryKey parentkey = GetKeyFromIter (parent);
+			try {
+				RegistryUtils.MoveKey (parentkey,
+									   oldname,
+									   newname);
+				keysstore.SetValue (iter,
+									KeyKeyCol,
+									parentkey.CreateSubKey (newname));
+			} catch (Exception e) {
+				Console.WriteLine (e);
+				return;
+			}
+
+			keysstore.SetValue (iter,
+								KeyNameCol,
+								newname);
+		}
+
+		protected void
+		OnValNameCellEdited (object o,
+							 EditedArgs args)
+		{
+			TreeIter iter;
+			valuestore.GetIter (out iter,
+								new TreePath (args.Path));
+			string newname = args.NewText;
+			object data = (object) valuestore.GetValue (iter,
+														ValueDataCol);
+			string oldname = (string) valuestore.GetValue (iter,
+														   ValueNameCol);
+
+			// The value is written under the new name before the old one is deleted, so its data
+			// is never missing from the registry.
+			currentkey.SetValue (newname,
+								 data);
+			valuestore.SetValue (iter,
+								 ValueNameCol,
+								 newname);
+			try {
+				currentkey.DeleteValue (oldname);
+			} catch (ArgumentException) {
+				// It's ok to ignore this exception - it only
+				// occurs if the old name didn't previously
+				// exist.
+			}
+		}
+
+		protected virtual void
+		OnAddValueActivated (object sender,
+							 System.EventArgs e)
+		{
+			if (currentkey == null)
+				return;
+			string name = "New Value";
+			int i = 1;
+			// Same numbering as for keys: "New Value", then "New Value 1" and upward.
+			if (currentkey.GetValue ("New Value") != null) {
+				for (; currentkey.GetValue (name + " " +
+											i.ToString ()) != null; i++) ;
+				name = name + " " + i.ToString ();
+			}
+			currentkey.SetValue (name,
+								 "");
+			valuestore.AppendValues (name,
+									 "");
+		}
+
+		protected virtual void
+		OnDeleteValueActivated (object sender,
+								System.EventArgs e)
+		{
+		}
+
+		protected virtual void
+		OnQuitActivated (object sender,
+						 System.EventArgs e)
+		{
+			Application.Quit ();
+		}
+
+		private TreeIter
+		GetSingleKeySel ()
+		{
+			TreeIter retval;
+			keystree.Selection.GetSelected (out retval);
+			return retval;
+		}
+
+		protected virtual void
+		OnKeystreeCursorChanged (object sender,
+								 System.EventArgs e)
+		{
+			// The values pane always shows the values of the key under the cursor.
+			TreeIter currentkeysel = GetSingleKeySel ();
+			currentkey = (RegistryKey) keystree.Model.GetValue (currentkeysel,
+																KeyKeyCol);
+			valuestore.Clear ();
+			PopulateValues (currentkey);
+		}
+
+		List<FileFilter> filefilters = new List<FileFilter> (2);
+
+		private void
+		AddFiltersToDialog (FileChooserDialog fcd)
+		{
+			foreach (FileFilter filter in filefilters) {
+				fcd.AddFilter (filter);
+			}
+		}
+
+		private void
+		InitFilters ()
+		{
+			// Exactly two filters, one per format, in the order FormatR4 then FormatRegX.
+			while (filefilters.Count < 2) {
+				filefilters.Add (new FileFilter ());
+			}
+			filefilters [0].AddPattern ("*.reg");
+			filefilters [0].Name = "REGEDIT 4 Formatted File (*.reg)";
+			filefilters [0].UserData = (IntPtr) FormatR4;
+			filefilters [1].AddPattern ("*.regx");
+			filefilters [1].Name = "XML Registry Format (*.regx)";
+			filefilters [1].UserData = (IntPtr) FormatRegX;
+		}
+
+		protected virtual void
+		OnExportActivated (object sender,
+						   System.EventArgs e)
+		{
+			FileChooserDialog fcd =
+			    new FileChooserDialog ("Export Registry Key",
+									   this,
+									   FileChooserAction.Save);
+			fcd.AddButton (Stock.Cancel, ResponseType.Cancel);
+			fcd.AddButton (Stock.Ok, ResponseType.Ok);
+			fcd.Modal = true;
+			fcd.SelectMultiple = false;
+			AddFiltersToDialog (fcd);
+			if (fcd.Run () == (int) ResponseType.Cancel) {
+				fcd.Destroy ();
+				return;
+			}
+			string filename = fcd.Filename;
+			// The filter the user chose picks the serializer through its UserData index.
+			serializers [(int) fcd.Filter.UserData].Export (currentkey, filename);
+			fcd.Destroy ();
+		}
+	}
+
+	public static class RegistryUtils {
+		public static void
+		CopyKey (RegistryKey rk,
+				 string from,
+				 string to)
+		{
+			// Paths are relative to rk; each subkey is copied by recursing with the joined path,
+			// so the destination must not lie inside the source.
+			RegistryKey dest = rk.CreateSubKey (to);
+			RegistryKey src = rk.CreateSubKey (from);
+
+			foreach (string value in src.GetValueNames ()) {
+				object data = src.GetValue (value);
+				// Null data is written as an empty string.
+				if (data == null)
+					data = "";
+				dest.SetValue (value,
+							   data);
+			}
+
+			foreach (string key in src.GetSubKeyNames ()) {
+				CopyKey (rk,
+						 from + '\\' + key,
+						 to + '\\' + key);
+			}
+		}
+
+		public static void
+		MoveKey (RegistryKey rk,
+				 string from,
+				 string to)
+		{
+			CopyKey (rk,
+					 from,
+					 to);
+			// The source is only deleted after the whole copy has finished.
+			rk.DeleteSubKeyTree (from);
+		}
+	}
+}

@@ -1,0 +1,60 @@
+using System;
+using System.Xml;
+using System.Collections.Generic;
+using Microsoft.Win32;
+
+namespace Registrar {
+	public class XmlSerializer: IRegistrySerializer {
+		const string namespaceURI = "urn:registry-xml";
+
+		XmlDocument xd;
+
+		Dictionary<Type, String> typemns = new Dictionary<Type, string>();
+
+		public void Import(string target) {
+		}
+
+		public void Export(RegistryKey rk, String target) {
+			// The map is refilled on every export; a value type missing from it makes the lookup
+			// below throw.
+			typemns[typeof(String)] = "string";
+			typemns[typeof(int)] = "dword";
+			typemns[typeof(byte[])] = "hex";
+			xd = new XmlDocument();
+			XmlElement root = xd.CreateElement("registry-branch", namespaceURI);
+			root.SetAttribute("base-path", rk.Name);
+			xd.AppendChild(root);
+			ExportKey(rk, root);
+			xd.Save(target);
+		}
+
+		string FormatValue(object o) {
+			if (o is String) return (string)o;
+			else if (o is int) return String.Format("{0:x8}",(int)o);
+			return "";
+		}
+
+		void ExportKey(RegistryKey rk, XmlElement elem) {
+			// Unlike the text export, subkeys come before the values of this key, and each nests
+			// inside its parent element.
+			string[] subkeyNames = rk.GetSubKeyNames();
+			foreach (string subkeyName in subkeyNames) {
+				XmlElement xe = xd.CreateElement("","key", namespaceURI);
+				elem.AppendChild(xe);
+				xe.SetAttribute("name", subkeyName);
+				ExportKey(rk.OpenSubKey(subkeyName), xe);
+			}
+			string[] valueNames = rk.GetValueNames();
+			foreach (string valueName in valueNames) {
+				object value = rk.GetValue(valueName);
+				XmlElement xe = xd.CreateElement("","value", namespaceURI);
+				xe.InnerText = FormatValue(value);
+				xe.SetAttribute("name", valueName);
+				// A value whose type is not string, int or byte[] has no entry here and throws
+				// KeyNotFoundException.
+				xe.SetAttribute("type", typemns[value.GetType()]);
+				elem.AppendChild(xe);
+			}
+		}
+	}
+}
