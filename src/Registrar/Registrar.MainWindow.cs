@@ -101,8 +101,10 @@ namespace Registrar {
 		{
 			object data = model.GetValue (iter,
 										  ValueDataCol);
+			// Binary data is shown as its bytes in hex, as the .reg format writes them.
 			try {
-				(cell as CellRendererText).Text = data.ToString ();
+				(cell as CellRendererText).Text = data is byte[] ?
+					TextSerializer.BytesToHex ((byte[]) data) : data.ToString ();
 			} catch (Exception) {
 				(cell as CellRendererText).Text = "";
 			}
@@ -175,13 +177,26 @@ namespace Registrar {
 			valuestree.HeadersVisible = true;
 		}
 
+		/// <summary>
+		/// Puts data into valuestore's data column. Gtk# would make a string or an int a GLib value of
+		/// its own type, which the column's type refuses, so the value is made of the column's type.
+		/// </summary>
+		void
+		SetValueData (TreeIter iter,
+					  object data)
+		{
+			GLib.Value val = new GLib.Value (valuestore.GetColumnType (ValueDataCol));
+			val.Val = data;
+			valuestore.SetValue (iter, ValueDataCol, val);
+		}
+
 		void
 		PopulateValues (RegistryKey rk)
 		{
 			// A value name may map to null data; RenderValIcon and RenderValueData cope with that.
 			foreach (string val in rk.GetValueNames ()) {
 				object data = rk.GetValue (val);
-				valuestore.AppendValues (val, data);
+				SetValueData (valuestore.AppendValues (val), data);
 			}
 		}
 
@@ -285,9 +300,8 @@ namespace Registrar {
 			object data;
 			valuestore.GetIter (out iter,
 								new TreePath (args.Path));
-			valuestore.SetValue (iter,
-								 ValueDataCol,
-								 args.NewText);
+			SetValueData (iter,
+						  args.NewText);
 			name = (string) valuestore.GetValue (iter,
 												 ValueNameCol);
 			data = args.NewText;
@@ -398,6 +412,10 @@ namespace Registrar {
 			string oldname = (string) keysstore.GetValue (iter,
 														  KeyNameCol);
 			string newname = args.NewText;
+			// GTK reports an edit also when the name is left as it was. Key names ignore case, so
+			// such a name is the same key, which the move would copy onto itself and delete.
+			if (String.Compare (oldname, newname, true) == 0)
+				return;
 			RegistryKey parentkey = GetKeyFromIter (parent);
 			try {
 				RegistryUtils.MoveKey (parentkey,
@@ -414,6 +432,14 @@ namespace Registrar {
 			keysstore.SetValue (iter,
 								KeyNameCol,
 								newname);
+			// The rows below and currentkey still hold the moved keys, which are deleted: the rows
+			// are made anew from the new key, collapsed so that expanding fills them again.
+			keystree.CollapseRow (keysstore.GetPath (iter));
+			TreeIter child;
+			while (keysstore.IterChildren (out child, iter))
+				keysstore.Remove (ref child);
+			PopulateKeys (iter, GetKeyFromIter (iter));
+			OnKeystreeCursorChanged (this, EventArgs.Empty);
 		}
 
 		protected void
@@ -428,9 +454,12 @@ namespace Registrar {
 														ValueDataCol);
 			string oldname = (string) valuestore.GetValue (iter,
 														   ValueNameCol);
+			// An unchanged name is left alone: setting it and deleting the old name would delete it.
+			if (newname == oldname)
+				return;
 
-			// The value is written under the new name before the old one is deleted, so its data
-			// is never missing from the registry.
+			// The value is written under the new name before the old one is deleted, with the data
+			// the data column holds.
 			currentkey.SetValue (newname,
 								 data);
 			valuestore.SetValue (iter,
@@ -461,8 +490,8 @@ namespace Registrar {
 			}
 			currentkey.SetValue (name,
 								 "");
-			valuestore.AppendValues (name,
-									 "");
+			SetValueData (valuestore.AppendValues (name),
+						  "");
 		}
 
 		protected virtual void
@@ -495,7 +524,8 @@ namespace Registrar {
 			currentkey = (RegistryKey) keystree.Model.GetValue (currentkeysel,
 																KeyKeyCol);
 			valuestore.Clear ();
-			PopulateValues (currentkey);
+			if (currentkey != null)
+				PopulateValues (currentkey);
 		}
 
 		List<FileFilter> filefilters = new List<FileFilter> (2);

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Gtk;
 using Microsoft.Win32;
 using Registrar;
@@ -14,7 +15,8 @@ namespace Registrar.Tests
 	/// </summary>
 	public abstract class WindowTest : IDisposable
 	{
-		public const string TestKeyName = "RegistrarTests";
+		// Mono keeps key names in lower case.
+		public const string TestKeyName = "registrartests";
 
 		protected RegistryKey testkey;
 		protected TestWindow win;
@@ -43,6 +45,25 @@ namespace Registrar.Tests
 		{
 			Application.Init ();
 			IconTheme.Default.AppendSearchPath (System.IO.Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "icons"));
+		}
+
+		/// <summary>Runs a handler of the window by its name, as Stetic.Gui binds them.</summary>
+		public void
+		Call (string handler,
+			  EventArgs args)
+		{
+			typeof (MainWindow).GetMethod (handler, BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke (this, new object [] { this, args });
+		}
+
+		/// <summary>What a cell renderer reports when editing the cell at path ends.</summary>
+		public static EditedArgs
+		Edited (string path,
+				string text)
+		{
+			EditedArgs args = new EditedArgs ();
+			args.Args = new object [] { path, text };
+			return args;
 		}
 
 		public TreeStore Keys { get { return keysstore; } }

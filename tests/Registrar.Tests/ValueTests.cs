@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using Gtk;
+using Xunit;
+
+namespace Registrar.Tests
+{
+	public class ValueTests : WindowTest
+	{
+		Dictionary<string, object>
+		Shown ()
+		{
+			Dictionary<string, object> shown = new Dictionary<string, object> ();
+			TreeIter iter;
+			if (win.Values.GetIterFirst (out iter)) {
+				do
+					shown [(string) win.Values.GetValue (iter, 0)] = win.Values.GetValue (iter, 1);
+				while (win.Values.IterNext (ref iter));
+			}
+			return shown;
+		}
+
+		[Fact]
+		public void
+		SelectedKeyShowsItsValuesWithTheirData ()
+		{
+			testkey.SetValue ("text", "abc");
+			testkey.SetValue ("number", 42);
+			testkey.SetValue ("bytes", new byte [] { 1, 2 });
+			win.Select (TestKeyName);
+			Dictionary<string, object> shown = Shown ();
+			Assert.Equal (3, shown.Count);
+			Assert.Equal ("abc", shown ["text"]);
+			Assert.Equal (42, shown ["number"]);
+			Assert.Equal (new byte [] { 1, 2 }, shown ["bytes"]);
+		}
+
+		[Fact]
+		public void
+		CursorWithNoKeySelectedLeavesThePaneEmpty ()
+		{
+			win.Call ("OnKeystreeCursorChanged", EventArgs.Empty);
+			Assert.Empty (Shown ());
+		}
+
+		[Fact]
+		public void
+		EditingDataStoresAndShowsIt ()
+		{
+			testkey.SetValue ("text", "old");
+			win.Select (TestKeyName);
+			win.Call ("OnDataCellEdited", TestWindow.Edited ("0", "new"));
+			Assert.Equal ("new", testkey.GetValue ("text"));
+			Assert.Equal ("new", Shown () ["text"]);
+		}
+
+		[Fact]
+		public void
+		RenamingAValueKeepsItsData ()
+		{
+			testkey.SetValue ("old", 7);
+			win.Select (TestKeyName);
+			win.Call ("OnValNameCellEdited", TestWindow.Edited ("0", "new"));
+			Assert.Null (testkey.GetValue ("old"));
+			Assert.Equal (7, testkey.GetValue ("new"));
+			win.Call ("OnValNameCellEdited", TestWindow.Edited ("0", "new"));
+			Assert.Equal (7, testkey.GetValue ("new"));
+		}
+	}
+}
