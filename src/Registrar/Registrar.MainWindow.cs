@@ -498,6 +498,12 @@ namespace Registrar {
 		OnDeleteValueActivated (object sender,
 								System.EventArgs e)
 		{
+			TreeIter iter;
+			if (currentkey == null || !valuestree.Selection.GetSelected (out iter))
+				return;
+			currentkey.DeleteValue ((string) valuestore.GetValue (iter,
+																 ValueNameCol));
+			valuestore.Remove (ref iter);
 		}
 
 		protected virtual void

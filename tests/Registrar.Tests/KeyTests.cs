@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using Gtk;
 using Microsoft.Win32;
 using Xunit;
 
@@ -6,6 +8,29 @@ namespace Registrar.Tests
 {
 	public class KeyTests : WindowTest
 	{
+		[Fact]
+		public void
+		AddKeyNumbersNewKeysUnderTheSelectedKey ()
+		{
+			win.Select (TestKeyName);
+			win.Call ("OnAddKeyActivated", EventArgs.Empty);
+			win.Call ("OnAddKeyActivated", EventArgs.Empty);
+			Assert.Equal (new [] { "new key", "new key 1" }, testkey.GetSubKeyNames ().OrderBy (name => name));
+			win.Row (TestKeyName, "New Key 1");
+		}
+
+		[Fact]
+		public void
+		DeleteKeyRemovesItsBranch ()
+		{
+			testkey.CreateSubKey ("doomed\\below");
+			testkey.CreateSubKey ("kept");
+			win.Select (TestKeyName, "doomed");
+			win.Call ("OnDeleteKeyActivated", EventArgs.Empty);
+			Assert.Equal (new [] { "kept" }, testkey.GetSubKeyNames ());
+			Assert.False (win.Keys.IterNthChild (out TreeIter gone, win.Row (TestKeyName), 1));
+		}
+
 		[Fact]
 		public void
 		RenamingAKeyMovesItsValuesAndSubkeys ()

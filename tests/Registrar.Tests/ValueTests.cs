@@ -37,6 +37,20 @@ namespace Registrar.Tests
 
 		[Fact]
 		public void
+		AddValueNumbersNewValuesUnderTheCurrentKeyOnly ()
+		{
+			win.Call ("OnAddValueActivated", EventArgs.Empty);
+			Assert.Empty (Shown ());
+			win.Select (TestKeyName);
+			win.Call ("OnAddValueActivated", EventArgs.Empty);
+			win.Call ("OnAddValueActivated", EventArgs.Empty);
+			Assert.Equal ("", testkey.GetValue ("New Value"));
+			Assert.Equal ("", testkey.GetValue ("New Value 1"));
+			Assert.Equal ("", Shown () ["New Value 1"]);
+		}
+
+		[Fact]
+		public void
 		CursorWithNoKeySelectedLeavesThePaneEmpty ()
 		{
 			win.Call ("OnKeystreeCursorChanged", EventArgs.Empty);
@@ -65,6 +79,25 @@ namespace Registrar.Tests
 			Assert.Equal (7, testkey.GetValue ("new"));
 			win.Call ("OnValNameCellEdited", TestWindow.Edited ("0", "new"));
 			Assert.Equal (7, testkey.GetValue ("new"));
+		}
+
+		[Fact]
+		public void
+		DeleteValueRemovesTheSelectedValue ()
+		{
+			testkey.SetValue ("gone", "x");
+			testkey.SetValue ("kept", "y");
+			win.Select (TestKeyName);
+			win.Call ("OnDeleteValueActivated", EventArgs.Empty);
+			Assert.Equal (2, Shown ().Count);
+			TreeIter iter;
+			win.Values.GetIterFirst (out iter);
+			while (!"gone".Equals (win.Values.GetValue (iter, 0)))
+				win.Values.IterNext (ref iter);
+			win.ValuesTree.Selection.SelectIter (iter);
+			win.Call ("OnDeleteValueActivated", EventArgs.Empty);
+			Assert.Equal (new [] { "kept" }, testkey.GetValueNames ());
+			Assert.Equal (new [] { "kept" }, Shown ().Keys);
 		}
 	}
 }
