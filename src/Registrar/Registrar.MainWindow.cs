@@ -352,6 +352,8 @@ namespace Registrar {
 							  System.EventArgs e)
 		{
 			keystree.Selection.SelectedForeach (RemoveTreeItem);
+			// currentkey and the values pane must not stay on the deleted key.
+			OnKeystreeCursorChanged (sender, e);
 		}
 
 		protected virtual void
@@ -559,27 +561,61 @@ namespace Registrar {
 			filefilters [1].UserData = (IntPtr) FormatRegX;
 		}
 
-		protected virtual void
-		OnExportActivated (object sender,
-						   System.EventArgs e)
+		/// <summary>
+		/// Asks for a file, with one filter per format. Only OK gives a file: Cancel, Escape or
+		/// closing the chooser give null.
+		/// </summary>
+		private string
+		ChooseFile (string title,
+					FileChooserAction action,
+					out IRegistrySerializer serializer)
 		{
 			FileChooserDialog fcd =
-			    new FileChooserDialog ("Export Registry Key",
+			    new FileChooserDialog (title,
 									   this,
-									   FileChooserAction.Save);
+									   action);
 			fcd.AddButton (Stock.Cancel, ResponseType.Cancel);
 			fcd.AddButton (Stock.Ok, ResponseType.Ok);
 			fcd.Modal = true;
 			fcd.SelectMultiple = false;
 			AddFiltersToDialog (fcd);
-			if (fcd.Run () == (int) ResponseType.Cancel) {
-				fcd.Destroy ();
-				return;
+			string filename = null;
+			serializer = null;
+			if (fcd.Run () == (int) ResponseType.Ok) {
+				filename = fcd.Filename;
+				// The filter the user chose picks the serializer through its UserData index.
+				serializer = serializers [(int) fcd.Filter.UserData];
 			}
-			string filename = fcd.Filename;
-			// The filter the user chose picks the serializer through its UserData index.
-			serializers [(int) fcd.Filter.UserData].Export (currentkey, filename);
 			fcd.Destroy ();
+			return filename;
+		}
+
+		protected virtual void
+		OnExportActivated (object sender,
+						   System.EventArgs e)
+		{
+			IRegistrySerializer serializer;
+			string filename = ChooseFile ("Export Registry Key",
+										  FileChooserAction.Save,
+										  out serializer);
+			if (filename != null)
+				serializer.Export (currentkey, filename);
+		}
+
+		protected virtual void
+		OnImportActivated (object sender,
+						   System.EventArgs e)
+		{
+			IRegistrySerializer serializer;
+			string filename = ChooseFile ("Import Registry File",
+										  FileChooserAction.Open,
+										  out serializer);
+			if (filename == null)
+				return;
+			serializer.Import (filename);
+			// The tree is filled anew from the hives, so that it shows what was imported.
+			keysstore.Clear ();
+			PopulateKeys ();
 		}
 	}
 
@@ -608,6 +644,25 @@ namespace Registrar {
 						 from + '\\' + key,
 						 to + '\\' + key);
 			}
+		}
+
+		/// <summary>
+		/// The key of a full name as RegistryKey.Name gives it: the hive's name, then the path
+		/// below it. A missing key is made.
+		/// </summary>
+		public static RegistryKey
+		CreateKey (string fullname)
+		{
+			RegistryKey[] hives = { Registry.ClassesRoot, Registry.CurrentUser,
+									Registry.LocalMachine, Registry.Users,
+									Registry.CurrentConfig, Registry.DynData,
+									Registry.PerformanceData };
+			string[] parts = fullname.Split (new char[] { '\\' }, 2);
+			foreach (RegistryKey hive in hives) {
+				if (String.Compare (hive.Name, parts [0], true) == 0)
+					return parts.Length == 1 ? hive : hive.CreateSubKey (parts [1]);
+			}
+			throw new ArgumentException ("No hive is named " + parts [0]);
 		}
 
 		public static void

@@ -12,6 +12,26 @@ namespace Registrar {
 		Dictionary<Type, String> typemns = new Dictionary<Type, string>();
 
 		public void Import(string target) {
+			xd = new XmlDocument();
+			xd.Load(target);
+			XmlElement root = xd.DocumentElement;
+			ImportKey(RegistryUtils.CreateKey(root.GetAttribute("base-path")), root);
+		}
+
+		void ImportKey(RegistryKey rk, XmlElement elem) {
+			foreach (XmlNode node in elem.ChildNodes) {
+				XmlElement xe = node as XmlElement;
+				if (xe == null) continue;
+				string name = xe.GetAttribute("name");
+				if (xe.LocalName == "key") ImportKey(rk.CreateSubKey(name), xe);
+				else if (xe.LocalName == "value") rk.SetValue(name, ParseValue(xe.GetAttribute("type"), xe.InnerText));
+			}
+		}
+
+		object ParseValue(string type, string text) {
+			if (type == "dword") return Convert.ToInt32(text, 16);
+			else if (type == "hex") return TextSerializer.HexToBytes(text);
+			return text;
 		}
 
 		public void Export(RegistryKey rk, String target) {
@@ -31,6 +51,7 @@ namespace Registrar {
 		string FormatValue(object o) {
 			if (o is String) return (string)o;
 			else if (o is int) return String.Format("{0:x8}",(int)o);
+			else if (o is byte[]) return TextSerializer.BytesToHex((byte[])o);
 			return "";
 		}
 

@@ -164,6 +164,7 @@ namespace Stetic
 				MainWindow.DeleteEvent += (Gtk.DeleteEventHandler) System.Delegate.CreateDelegate (typeof (Gtk.DeleteEventHandler), MainWindow, "OnDeleteEvent");
 				quit1.Activated += (System.EventHandler) System.Delegate.CreateDelegate (typeof (System.EventHandler), MainWindow, "OnQuitActivated");
 				export.Activated += (System.EventHandler) System.Delegate.CreateDelegate (typeof (System.EventHandler), MainWindow, "OnExportActivated");
+				import.Activated += (System.EventHandler) System.Delegate.CreateDelegate (typeof (System.EventHandler), MainWindow, "OnImportActivated");
 				add_key.Activated += (System.EventHandler) System.Delegate.CreateDelegate (typeof (System.EventHandler), MainWindow, "OnAddKeyActivated");
 				add_value.Activated += (System.EventHandler) System.Delegate.CreateDelegate (typeof (System.EventHandler), MainWindow, "OnAddValueActivated");
 				delete_value.Activated += (System.EventHandler) System.Delegate.CreateDelegate (typeof (System.EventHandler), MainWindow, "OnDeleteValueActivated");

@@ -29,6 +29,8 @@ namespace Registrar.Tests
 			win.Call ("OnDeleteKeyActivated", EventArgs.Empty);
 			Assert.Equal (new [] { "kept" }, testkey.GetSubKeyNames ());
 			Assert.False (win.Keys.IterNthChild (out TreeIter gone, win.Row (TestKeyName), 1));
+			// Add Value then finds no current key, rather than the deleted one.
+			win.Call ("OnAddValueActivated", EventArgs.Empty);
 		}
 
 		[Fact]
