@@ -536,6 +536,66 @@ namespace Registrar {
 				PopulateValues (currentkey);
 		}
 
+		/// <summary>
+		/// Looks depth first through the row at iter, the rows after it and the rows below them for
+		/// the first key whose name holds text, ignoring case, filling each row as expanding does.
+		/// The tree is expanded down to the key found and the cursor put on it.
+		/// </summary>
+		private bool
+		FindKey (TreeIter iter,
+				 string text)
+		{
+			do {
+				string name = (string) keysstore.GetValue (iter,
+														   KeyNameCol);
+				if (name.IndexOf (text, StringComparison.OrdinalIgnoreCase) >= 0) {
+					TreePath path = keysstore.GetPath (iter);
+					if (path.Up () && path.Depth > 0)
+						keystree.ExpandToPath (path);
+					keystree.SetCursor (keysstore.GetPath (iter), null, false);
+					return true;
+				}
+				PopulateKeys (iter, GetKeyFromIter (iter), false);
+				TreeIter child;
+				if (keysstore.IterChildren (out child, iter) && FindKey (child, text))
+					return true;
+			} while (keysstore.IterNext (ref iter));
+			return false;
+		}
+
+		/// <summary>
+		/// Finds a key below the selected key, or in all hives when no key is selected.
+		/// </summary>
+		protected bool
+		FindKey (string text)
+		{
+			TreeIter iter;
+			TreeIter selected;
+			if (!keystree.Selection.GetSelected (out selected))
+				return keysstore.GetIterFirst (out iter) && FindKey (iter, text);
+			PopulateKeys (selected, GetKeyFromIter (selected), false);
+			return keysstore.IterChildren (out iter, selected) && FindKey (iter, text);
+		}
+
+		protected virtual void
+		OnFindActivated (object sender,
+						 System.EventArgs e)
+		{
+			Dialog dialog = new Dialog ("Find Key", this, DialogFlags.Modal,
+										Stock.Cancel, ResponseType.Cancel,
+										Stock.Ok, ResponseType.Ok);
+			Entry entry = new Entry ();
+			entry.ActivatesDefault = true;
+			dialog.DefaultResponse = ResponseType.Ok;
+			dialog.VBox.PackStart (entry, false, false, 0);
+			entry.Show ();
+			bool ok = dialog.Run () == (int) ResponseType.Ok;
+			string text = entry.Text;
+			dialog.Destroy ();
+			if (ok && !FindKey (text))
+				ShowMessage ("No key holds \"" + text + "\".");
+		}
+
 		List<FileFilter> filefilters = new List<FileFilter> (2);
 
 		private void

@@ -169,6 +169,7 @@ namespace Stetic
 				add_value.Activated += (System.EventHandler) System.Delegate.CreateDelegate (typeof (System.EventHandler), MainWindow, "OnAddValueActivated");
 				delete_value.Activated += (System.EventHandler) System.Delegate.CreateDelegate (typeof (System.EventHandler), MainWindow, "OnDeleteValueActivated");
 				delete_key.Activated += (System.EventHandler) System.Delegate.CreateDelegate (typeof (System.EventHandler), MainWindow, "OnDeleteKeyActivated");
+				find.Activated += (System.EventHandler) System.Delegate.CreateDelegate (typeof (System.EventHandler), MainWindow, "OnFindActivated");
 				w6.RowExpanded += (Gtk.RowExpandedHandler) System.Delegate.CreateDelegate (typeof (Gtk.RowExpandedHandler), MainWindow, "OnKeystreeRowExpanded");
 				w6.CursorChanged += (System.EventHandler) System.Delegate.CreateDelegate (typeof (System.EventHandler), MainWindow, "OnKeystreeCursorChanged");
 			}

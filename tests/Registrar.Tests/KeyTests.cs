@@ -52,5 +52,21 @@ namespace Registrar.Tests
 			Assert.Equal ("data", testkey.OpenSubKey ("new").GetValue ("v"));
 			Assert.NotNull (testkey.OpenSubKey ("new\\sub"));
 		}
+
+		[Fact]
+		public void
+		FindPutsTheCursorOnAKeyBelowTheSelectedOne ()
+		{
+			testkey.CreateSubKey ("one\\two\\target").SetValue ("v", "found");
+			win.Select (TestKeyName);
+			Assert.True (win.Find ("TARG"));
+			TreeIter selected;
+			win.KeysTree.Selection.GetSelected (out selected);
+			Assert.Equal ("target", win.Keys.GetValue (selected, 0));
+			win.Values.GetIterFirst (out selected);
+			Assert.Equal ("found", win.Values.GetValue (selected, 1));
+			win.Select (TestKeyName);
+			Assert.False (win.Find ("no key holds this"));
+		}
 	}
 }

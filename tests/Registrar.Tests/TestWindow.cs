@@ -66,6 +66,12 @@ namespace Registrar.Tests
 			return args;
 		}
 
+		public bool
+		Find (string text)
+		{
+			return FindKey (text);
+		}
+
 		public TreeStore Keys { get { return keysstore; } }
 		public ListStore Values { get { return valuestore; } }
 		public TreeView KeysTree { get { return keystree; } }
