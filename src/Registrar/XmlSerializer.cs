@@ -24,6 +24,7 @@ namespace Registrar {
 				if (xe == null) continue;
 				string name = xe.GetAttribute("name");
 				if (xe.LocalName == "key") ImportKey(rk.CreateSubKey(name), xe);
+				else if (xe.LocalName == "value" && xe.GetAttribute("type").StartsWith("hex(")) TextSerializer.SetHexValue(rk, name, xe.GetAttribute("type"), TextSerializer.HexToBytes(xe.InnerText));
 				else if (xe.LocalName == "value") rk.SetValue(name, ParseValue(xe.GetAttribute("type"), xe.InnerText));
 			}
 		}
@@ -63,17 +64,18 @@ namespace Registrar {
 				XmlElement xe = xd.CreateElement("","key", namespaceURI);
 				elem.AppendChild(xe);
 				xe.SetAttribute("name", subkeyName);
-				ExportKey(rk.OpenSubKey(subkeyName), xe);
+				using (RegistryKey sub = rk.OpenSubKey(subkeyName)) ExportKey(sub, xe);
 			}
 			string[] valueNames = rk.GetValueNames();
 			foreach (string valueName in valueNames) {
-				object value = rk.GetValue(valueName);
+				// Expand-string, multi-string and qword values are written with the type and hex text
+				// of the text export, an expand-string as it is stored.
+				object value = rk.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+				RegistryValueKind kind = rk.GetValueKind(valueName);
 				XmlElement xe = xd.CreateElement("","value", namespaceURI);
-				xe.InnerText = FormatValue(value);
+				xe.InnerText = TextSerializer.IsHexKind(kind) ? TextSerializer.BytesToHex(TextSerializer.DataToBytes(value)) : FormatValue(value);
 				xe.SetAttribute("name", valueName);
-				// A value whose type is not string, int or byte[] has no entry here and throws
-				// KeyNotFoundException.
-				xe.SetAttribute("type", typemns[value.GetType()]);
+				xe.SetAttribute("type", TextSerializer.IsHexKind(kind) ? TextSerializer.HexType(kind) : typemns[value.GetType()]);
 				elem.AppendChild(xe);
 			}
 		}

@@ -13,7 +13,11 @@ namespace Registrar.Tests
 		void
 		FillTestKey ()
 		{
-			testkey.SetValue ("text", "a \"quoted\" \\ path");
+			testkey.SetValue ("a \"quoted\" \\ name", "a \"quoted\" \\ path");
+			testkey.SetValue ("", "default");
+			testkey.SetValue ("multi", new [] { "one", "", "three" });
+			testkey.SetValue ("qword", -3L, RegistryValueKind.QWord);
+			testkey.SetValue ("expand", "%HOME%/x", RegistryValueKind.ExpandString);
 			testkey.SetValue ("number", -2);
 			testkey.SetValue ("bytes", new byte [] { 0x0a, 0xff, 0 });
 			testkey.CreateSubKey ("sub").SetValue ("empty", new byte [0]);
@@ -26,9 +30,9 @@ namespace Registrar.Tests
 		{
 			string res = "";
 			foreach (string name in key.GetValueNames ().OrderBy (name => name)) {
-				object data = key.GetValue (name);
-				res += name + "=" + data.GetType ().Name + ":" +
-					(data is byte[] ? BitConverter.ToString ((byte[]) data) : data) + "\n";
+				object data = key.GetValue (name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+				res += name + "=" + key.GetValueKind (name) + ":" + (data is byte[] ? BitConverter.ToString ((byte[]) data) :
+					data is string[] ? String.Join ("|", (string[]) data) : data) + "\n";
 			}
 			foreach (string name in key.GetSubKeyNames ().OrderBy (name => name))
 				res += "[" + name + "]\n" + Dump (key.OpenSubKey (name)) + "[/]\n";
@@ -61,9 +65,12 @@ namespace Registrar.Tests
 			File.Delete (file);
 			Assert.Equal ("REGEDIT4", lines [0]);
 			Assert.Equal ("[HKEY_CURRENT_USER\\" + TestKeyName + "]", lines [2]);
-			Assert.Contains ("\"text\"=\"a \\\"quoted\\\" \\\\ path\"", lines);
+			Assert.Contains ("\"a \\\"quoted\\\" \\\\ name\"=\"a \\\"quoted\\\" \\\\ path\"", lines);
+			Assert.Contains ("@=\"default\"", lines);
 			Assert.Contains ("\"number\"=dword:fffffffe", lines);
 			Assert.Contains ("\"bytes\"=hex:0a,ff,00", lines);
+			Assert.Contains ("\"multi\"=hex(7):6f,6e,65,00,00,74,68,72,65,65,00,00", lines);
+			Assert.Contains ("\"qword\"=hex(b):fd,ff,ff,ff,ff,ff,ff,ff", lines);
 			Assert.Contains ("[HKEY_CURRENT_USER\\" + TestKeyName + "\\sub]", lines);
 			Assert.Contains ("\"empty\"=hex:", lines);
 		}
