@@ -333,11 +333,12 @@ namespace Registrar {
 						TreeIter i)
 		{
 			TreeIter parent;
-			m.IterParent (out parent,
-						  i);
+			// Top level hives have no parent row, and are not deleted.
+			if (!m.IterParent (out parent,
+							   i))
+				return;
 			RegistryKey key = (RegistryKey) m.GetValue (i,
 														KeyKeyCol);
-			// Top level hives have no parent row.
 			RegistryKey parkey = (RegistryKey) m.GetValue (parent,
 														   KeyKeyCol);
 			// The leaf name is the part after the last backslash, for example "Software\\Foo"
@@ -362,18 +363,21 @@ namespace Registrar {
 		{
 			TreeIter parent = GetSingleKeySel ();
 			RegistryKey key = GetKeyFromIter (parent);
+			// Without a selected key, GetSingleKeySel returns an empty iter, which holds no key.
+			if (key == null)
+				return;
 			// Picks the first free name: "New Key", then "New Key 1", "New Key 2" and so on.
 			int num = 1;
 			string keyname = "New Key";
 			RegistryKey newkey = key.OpenSubKey (keyname);
 			if (newkey != null) {
+				newkey.Close ();
 				keyname += " ";
 				for (; (newkey = key.OpenSubKey (keyname + num.ToString ())) != null;
 					 num++)
-					;
+					newkey.Close ();
 				keyname += num.ToString ();
 			}
-			// Without a selected key, GetSingleKeySel returns an empty iter.
 			newkey = key.CreateSubKey (keyname);
 			keysstore.AppendValues (parent, keyname, newkey);
 		}
@@ -415,8 +419,9 @@ namespace Registrar {
 														  KeyNameCol);
 			string newname = args.NewText;
 			// GTK reports an edit also when the name is left as it was. Key names ignore case, so
-			// such a name is the same key, which the move would copy onto itself and delete.
-			if (String.Compare (oldname, newname, true) == 0)
+			// such a name is the same key, which the move would copy onto itself and delete. An
+			// empty name stands for the parent itself, which the move would merge the key into.
+			if (String.Compare (oldname, newname, true) == 0 || newname.Length == 0)
 				return;
 			RegistryKey parentkey = GetKeyFromIter (parent);
 			try {
@@ -428,6 +433,7 @@ namespace Registrar {
 									parentkey.CreateSubKey (newname));
 			} catch (Exception e) {
 				Console.WriteLine (e);
+				ShowMessage ("The key could not be renamed: " + e.Message);
 				return;
 			}
 
@@ -704,6 +710,8 @@ namespace Registrar {
 						 from + '\\' + key,
 						 to + '\\' + key);
 			}
+			dest.Close ();
+			src.Close ();
 		}
 
 		/// <summary>

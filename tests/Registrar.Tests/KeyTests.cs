@@ -12,6 +12,8 @@ namespace Registrar.Tests
 		public void
 		AddKeyNumbersNewKeysUnderTheSelectedKey ()
 		{
+			// With no key selected nothing happens.
+			win.Call ("OnAddKeyActivated", EventArgs.Empty);
 			win.Select (TestKeyName);
 			win.Call ("OnAddKeyActivated", EventArgs.Empty);
 			win.Call ("OnAddKeyActivated", EventArgs.Empty);
@@ -31,6 +33,10 @@ namespace Registrar.Tests
 			Assert.False (win.Keys.IterNthChild (out TreeIter gone, win.Row (TestKeyName), 1));
 			// Add Value then finds no current key, rather than the deleted one.
 			win.Call ("OnAddValueActivated", EventArgs.Empty);
+			// A hive is not deleted.
+			win.Select ();
+			win.Call ("OnDeleteKeyActivated", EventArgs.Empty);
+			Assert.NotNull (Registry.CurrentUser.OpenSubKey (TestKeyName));
 		}
 
 		[Fact]
@@ -47,8 +53,10 @@ namespace Registrar.Tests
 			Assert.NotNull (moved.OpenSubKey ("sub"));
 			// The tree below the renamed row holds the moved keys: expanding it reads them.
 			win.Row (TestKeyName, "new", "sub");
-			// An edit that leaves the name as it was, or changes only its case, loses nothing.
+			// An edit that leaves the name as it was, changes only its case, or empties it, loses nothing.
 			win.Call ("OnKeyNameCellEdited", TestWindow.Edited (path, "New"));
+			win.Call ("OnKeyNameCellEdited", TestWindow.Edited (path, ""));
+			Assert.Empty (testkey.GetValueNames ());
 			Assert.Equal ("data", testkey.OpenSubKey ("new").GetValue ("v"));
 			Assert.NotNull (testkey.OpenSubKey ("new\\sub"));
 		}
