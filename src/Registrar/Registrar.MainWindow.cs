@@ -300,13 +300,22 @@ namespace Registrar {
 			object data;
 			valuestore.GetIter (out iter,
 								new TreePath (args.Path));
-			SetValueData (iter,
-						  args.NewText);
 			name = (string) valuestore.GetValue (iter,
 												 ValueNameCol);
 			data = args.NewText;
-			currentkey.SetValue (name,
-								 data);
+			// The text is stored as the value's own kind, binary data read as the hex it is shown
+			// in; text that does not fit the kind leaves the value as it was.
+			try {
+				if (valuestore.GetValue (iter, ValueDataCol) is byte[])
+					data = TextSerializer.HexToBytes (args.NewText);
+				currentkey.SetValue (name,
+									 data,
+									 currentkey.GetValueKind (name));
+			} catch (Exception) {
+				return;
+			}
+			SetValueData (iter,
+						  currentkey.GetValue (name));
 		}
 
 		protected virtual void

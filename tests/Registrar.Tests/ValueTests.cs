@@ -66,6 +66,11 @@ namespace Registrar.Tests
 			win.Call ("OnDataCellEdited", TestWindow.Edited ("0", "new"));
 			Assert.Equal ("new", testkey.GetValue ("text"));
 			Assert.Equal ("new", Shown () ["text"]);
+			// An integer stays an integer.
+			testkey.SetValue ("text", 1);
+			win.Select (TestKeyName);
+			win.Call ("OnDataCellEdited", TestWindow.Edited ("0", "43"));
+			Assert.Equal (43, testkey.GetValue ("text"));
 		}
 
 		[Fact]
