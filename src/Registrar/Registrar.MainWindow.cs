@@ -670,11 +670,20 @@ namespace Registrar {
 						   System.EventArgs e)
 		{
 			IRegistrySerializer serializer;
+			// Without a current key there is no branch to export.
+			if (currentkey == null)
+				return;
 			string filename = ChooseFile ("Export Registry Key",
 										  FileChooserAction.Save,
 										  out serializer);
-			if (filename != null)
+			if (filename == null)
+				return;
+			// A file that cannot be written, such as one in a missing folder, is reported.
+			try {
 				serializer.Export (currentkey, filename);
+			} catch (Exception ex) {
+				ShowMessage ("The key could not be exported: " + ex.Message);
+			}
 		}
 
 		protected virtual void
@@ -687,7 +696,13 @@ namespace Registrar {
 										  out serializer);
 			if (filename == null)
 				return;
-			serializer.Import (filename);
+			// A file that cannot be read, or is not of the chosen format, is reported; what was read
+			// before the fault stays imported.
+			try {
+				serializer.Import (filename);
+			} catch (Exception ex) {
+				ShowMessage ("The file could not be imported: " + ex.Message);
+			}
 			// The tree is filled anew from the hives, so that it shows what was imported.
 			keysstore.Clear ();
 			PopulateKeys ();
