@@ -30,13 +30,10 @@ namespace Registrar {
 
 		// Expand-string, multi-string and qword data is written as hex(2):, hex(7): and hex(b): with
 		// its bytes: each string ends with a zero byte, a multi-string's list with one more, and a
-		// qword is its eight bytes, lowest first.
-		public static bool IsHexKind(RegistryValueKind kind) {
-			return kind == RegistryValueKind.ExpandString || kind == RegistryValueKind.MultiString || kind == RegistryValueKind.QWord;
-		}
-
+		// qword is its eight bytes, lowest first. Other kinds have no such type, and give null.
 		public static string HexType(RegistryValueKind kind) {
-			return kind == RegistryValueKind.ExpandString ? "hex(2)" : kind == RegistryValueKind.MultiString ? "hex(7)" : "hex(b)";
+			return kind == RegistryValueKind.ExpandString ? "hex(2)" : kind == RegistryValueKind.MultiString ? "hex(7)" :
+				kind == RegistryValueKind.QWord ? "hex(b)" : null;
 		}
 
 		public static byte[] DataToBytes(object data) {
@@ -120,9 +117,9 @@ namespace Registrar {
 			foreach (String name in valueNames) {
 				// An expand-string is written as it is stored, not with its variables expanded.
 				object value = rk.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
-				RegistryValueKind kind = rk.GetValueKind(name);
+				string hextype = HexType(rk.GetValueKind(name));
 				string res = "";
-				if (IsHexKind(kind)) res = HexType(kind) + ":" + BytesToHex(DataToBytes(value));
+				if (hextype != null) res = hextype + ":" + BytesToHex(DataToBytes(value));
 				else if (value is String) res=Escape((String)value);
 				else if (value is byte[]) res = "hex:" + BytesToHex((byte[])value);
 				else if (value is int) res = "dword:" + String.Format("{0:x8}",(int)value);

@@ -71,11 +71,11 @@ namespace Registrar {
 				// Expand-string, multi-string and qword values are written with the type and hex text
 				// of the text export, an expand-string as it is stored.
 				object value = rk.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
-				RegistryValueKind kind = rk.GetValueKind(valueName);
+				string hextype = TextSerializer.HexType(rk.GetValueKind(valueName));
 				XmlElement xe = xd.CreateElement("","value", namespaceURI);
-				xe.InnerText = TextSerializer.IsHexKind(kind) ? TextSerializer.BytesToHex(TextSerializer.DataToBytes(value)) : FormatValue(value);
+				xe.InnerText = hextype != null ? TextSerializer.BytesToHex(TextSerializer.DataToBytes(value)) : FormatValue(value);
 				xe.SetAttribute("name", valueName);
-				xe.SetAttribute("type", TextSerializer.IsHexKind(kind) ? TextSerializer.HexType(kind) : typemns[value.GetType()]);
+				xe.SetAttribute("type", hextype ?? typemns[value.GetType()]);
 				elem.AppendChild(xe);
 			}
 		}
