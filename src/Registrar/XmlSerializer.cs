@@ -9,7 +9,7 @@ namespace Registrar {
 
 		XmlDocument xd;
 
-		Dictionary<Type, String> typemns = new Dictionary<Type, string>();
+		Dictionary<Type, String> typenames = new Dictionary<Type, string>();
 
 		public void Import(string target) {
 			xd = new XmlDocument();
@@ -38,9 +38,9 @@ namespace Registrar {
 		public void Export(RegistryKey rk, String target) {
 			// The map is refilled on every export; a value type missing from it makes the lookup
 			// below throw.
-			typemns[typeof(String)] = "string";
-			typemns[typeof(int)] = "dword";
-			typemns[typeof(byte[])] = "hex";
+			typenames[typeof(String)] = "string";
+			typenames[typeof(int)] = "dword";
+			typenames[typeof(byte[])] = "hex";
 			xd = new XmlDocument();
 			XmlElement root = xd.CreateElement("registry-branch", namespaceURI);
 			root.SetAttribute("base-path", rk.Name);
@@ -75,7 +75,7 @@ namespace Registrar {
 				XmlElement xe = xd.CreateElement("","value", namespaceURI);
 				xe.InnerText = hextype != null ? TextSerializer.BytesToHex(TextSerializer.DataToBytes(value)) : FormatValue(value);
 				xe.SetAttribute("name", valueName);
-				xe.SetAttribute("type", hextype ?? typemns[value.GetType()]);
+				xe.SetAttribute("type", hextype ?? typenames[value.GetType()]);
 				elem.AppendChild(xe);
 			}
 		}
