@@ -250,14 +250,13 @@ namespace Registrar {
 				return;
 			}
 
-			foreach (string keynames in regkeynames) {
+			foreach (string keyname in regkeynames) {
 				try {
 					// CreateSubKey opens the key if it exists; any key that fails to open is
 					// skipped.
-					RegistryKey tempkey = rk.CreateSubKey (keynames);
-					TreeIter newiter = keysstore.AppendValues (iter,
-															   keynames,
-															   tempkey);
+					keysstore.AppendValues (iter,
+											keyname,
+											rk.CreateSubKey (keyname));
 				} catch (Exception) {
 					continue;
 				}
@@ -467,8 +466,8 @@ namespace Registrar {
 			valuestore.GetIter (out iter,
 								new TreePath (args.Path));
 			string newname = args.NewText;
-			object data = (object) valuestore.GetValue (iter,
-														ValueDataCol);
+			object data = valuestore.GetValue (iter,
+											   ValueDataCol);
 			string oldname = (string) valuestore.GetValue (iter,
 														   ValueNameCol);
 			// An unchanged name is left alone: setting it and deleting the old name would delete it.
