@@ -610,7 +610,7 @@ namespace Registrar {
 				ShowMessage ("No key holds \"" + text + "\".");
 		}
 
-		List<FileFilter> filefilters = new List<FileFilter> (2);
+		List<FileFilter> filefilters = new List<FileFilter> (NumFormats);
 
 		private void
 		AddFiltersToDialog (FileChooserDialog fcd)
@@ -624,15 +624,15 @@ namespace Registrar {
 		InitFilters ()
 		{
 			// Exactly two filters, one per format, in the order FormatR4 then FormatRegX.
-			while (filefilters.Count < 2) {
+			while (filefilters.Count < NumFormats) {
 				filefilters.Add (new FileFilter ());
 			}
-			filefilters [0].AddPattern ("*.reg");
-			filefilters [0].Name = "REGEDIT 4 Formatted File (*.reg)";
-			filefilters [0].UserData = (IntPtr) FormatR4;
-			filefilters [1].AddPattern ("*.regx");
-			filefilters [1].Name = "XML Registry Format (*.regx)";
-			filefilters [1].UserData = (IntPtr) FormatRegX;
+			filefilters [FormatR4].AddPattern ("*.reg");
+			filefilters [FormatR4].Name = "REGEDIT 4 Formatted File (*.reg)";
+			filefilters [FormatR4].UserData = (IntPtr) FormatR4;
+			filefilters [FormatRegX].AddPattern ("*.regx");
+			filefilters [FormatRegX].Name = "XML Registry Format (*.regx)";
+			filefilters [FormatRegX].UserData = (IntPtr) FormatRegX;
 		}
 
 		/// <summary>
