@@ -103,12 +103,11 @@ namespace Registrar {
 		}
 
 		string Escape(string s) {
-			string s1 = s;
 			// Backslashes must be escaped before quotes, or the backslashes added for quotes would
 			// be doubled.
-			s1 = EscapeChar(s1, '\\');
-			s1 = EscapeChar(s1, '\"');
-			return "\""+s1+"\"";
+			s = EscapeChar(s, '\\');
+			s = EscapeChar(s, '\"');
+			return "\""+s+"\"";
 		}
 
 		void ExportKey(RegistryKey rk) {
